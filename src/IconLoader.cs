@@ -1,0 +1,26 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.IO;
+using System.Reflection;
+
+namespace Penguino
+{
+    /// <summary>
+    /// Loads icons embedded in the assembly as resources.
+    /// </summary>
+    internal static class IconLoader
+    {
+        internal static Bitmap Load(string fileName)
+        {
+            var asm = Assembly.GetExecutingAssembly();
+            var resName = asm.GetManifestResourceNames()
+                             .FirstOrDefault(n => n.EndsWith("." + "Icons" + "." + fileName, StringComparison.OrdinalIgnoreCase));
+            // A missing icon returns null instead of throwing.
+            if (resName == null) return null;
+
+            using (Stream s = asm.GetManifestResourceStream(resName))
+                return s != null ? new Bitmap(s) : null;
+        }
+    }
+}
