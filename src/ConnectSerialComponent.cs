@@ -11,7 +11,7 @@ namespace Penguino
     /// </summary>
     public class ConnectSerialComponent : GH_Component
     {
-        private PenguinoHandle _link = null;
+        private IPenguino _link = null;
 
         private bool _lastConnect = false;
         private string _lastCom = "";
@@ -64,7 +64,7 @@ namespace Penguino
 
                 try
                 {
-                    _link = new PenguinoHandle(com, baud);
+                    _link = new SerialPenguino(com, baud);
 
                     // Force canvas refresh (and keep the last-received output updated)
                     _link.LineReceived += OnLine;

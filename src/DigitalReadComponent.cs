@@ -25,7 +25,7 @@ namespace Penguino
         private string _tx = "";
 
         // --- Streaming mode ---
-        private PenguinoHandle _boundLink = null;
+        private IPenguino _boundLink = null;
         /// <summary>
         /// The handler is kept so the same delegate instance can be detached in Unbind.
         /// </summary>
@@ -81,7 +81,7 @@ namespace Penguino
 
         protected override void SolveInstance(IGH_DataAccess da)
         {
-            PenguinoHandle link = null;
+            IPenguino link = null;
             int pin = 2;
             string mode = "INPULLUP";
             bool trig = false;
@@ -231,7 +231,7 @@ namespace Penguino
             da.SetData(3, "STREAM");
         }
 
-        private void Bind(PenguinoHandle link)
+        private void Bind(IPenguino link)
         {
             Unbind();
             _boundLink = link;

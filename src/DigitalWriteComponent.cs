@@ -52,7 +52,7 @@ namespace Penguino
 
         protected override void SolveInstance(IGH_DataAccess da)
         {
-            PenguinoHandle link = null;
+            IPenguino link = null;
             int pin = 7;
             bool val = false;
             bool trig = false;

@@ -42,7 +42,7 @@ namespace Penguino
 
         protected override void SolveInstance(IGH_DataAccess da)
         {
-            PenguinoHandle link = null;
+            IPenguino link = null;
             int pin = 9;
             int value = 0;
             bool always = false;

@@ -52,7 +52,7 @@ namespace Penguino
 
         protected override void SolveInstance(IGH_DataAccess da)
         {
-            PenguinoHandle link = null;
+            IPenguino link = null;
             int pin = 9;
             int pwm = 0;
             bool trig = false;

@@ -48,7 +48,7 @@ namespace Penguino
             // Reset each solve so Sent is true only on the solve that actually transmitted.
             _sentThisSolve = false;
 
-            PenguinoHandle link = null;
+            IPenguino link = null;
             int pin = 4;
             int dir = 1;
             double amount = 90.0;

@@ -33,7 +33,7 @@ namespace Penguino
 
         protected override void SolveInstance(IGH_DataAccess da)
         {
-            PenguinoHandle link = null;
+            IPenguino link = null;
             int pin = 9;
             bool trig = false;
 

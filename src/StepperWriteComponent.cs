@@ -79,7 +79,7 @@ namespace Penguino
 
         protected override void SolveInstance(IGH_DataAccess da)
         {
-            PenguinoHandle link = null;
+            IPenguino link = null;
 
             int axis = 0;
             int mode = 0;
@@ -219,7 +219,7 @@ namespace Penguino
         /// Reports the failure as a warning and returns false instead of throwing, so later
         /// commands in the same solve still run.
         /// </summary>
-        private bool TrySend(PenguinoHandle link, string cmd)
+        private bool TrySend(IPenguino link, string cmd)
         {
             try { link.SendLine(cmd); return true; }
             catch (Exception ex)
