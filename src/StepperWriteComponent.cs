@@ -133,9 +133,11 @@ namespace Penguino
             string tx = "";
 
             // -------- 1) CFG (send on change) --------
+            // Taken before the config stores the axis, so a new axis is also enabled and moved.
+            bool axisChanged = axis != _lastAxis;
             bool cfgChanged =
                 (!_sentOnce) ||
-                (axis != _lastAxis) ||
+                axisChanged ||
                 (mode != _lastMode) ||
                 (p1 != _lastP1) ||
                 (p2 != _lastP2) ||
@@ -149,8 +151,6 @@ namespace Penguino
                 if (!TrySend(link, tx)) tx = "";
                 else
                 {
-                    // Axis is stored here, so the axis comparisons in the enable and move checks
-                    // below see the new axis and do not fire just because it changed.
                     _lastAxis = axis; _lastMode = mode;
                     _lastP1 = p1; _lastP2 = p2; _lastP3 = p3; _lastP4 = p4;
                     _sentOnce = true;
@@ -158,7 +158,7 @@ namespace Penguino
             }
 
             // -------- 2) ENABLE (send on change) --------
-            bool enChanged = (!_sentOnce) || (enable != _lastEnable) || (axis != _lastAxis);
+            bool enChanged = (!_sentOnce) || (enable != _lastEnable) || axisChanged;
             if (enChanged)
             {
                 tx = $"STEPEN,{axis},{(enable ? 1 : 0)}";
@@ -197,7 +197,7 @@ namespace Penguino
             {
                 // In change mode an unchanged Steps value is not resent, so repeating the same
                 // relative move needs a change or a wired Trig.
-                shouldSendMove = (!_sentOnce) || (steps != _lastSteps) || (speed != _lastSpeed) || (axis != _lastAxis);
+                shouldSendMove = (!_sentOnce) || (steps != _lastSteps) || (speed != _lastSpeed) || axisChanged;
             }
 
             if (shouldSendMove)
