@@ -141,9 +141,8 @@ namespace Penguino
 
             foreach (var pin in pins)
             {
-                // The name test is case-sensitive, so "esp32" gets D-style labels even though the
-                // case-insensitive check above treated it as changed.
-                string name = (board == "ESP32") ? $"GPIO{pin}" : $"D{pin}";
+                // The name test ignores case, as the pin lookup does, so "esp32" gets GPIO labels.
+                string name = board.Equals("ESP32", StringComparison.OrdinalIgnoreCase) ? $"GPIO{pin}" : $"D{pin}";
                 vl.ListItems.Add(new GH_ValueListItem(name, pin.ToString()));
             }
 
@@ -178,7 +177,7 @@ namespace Penguino
 
             foreach (var pin in pins)
             {
-                string name = (board == "ESP32") ? $"GPIO{pin}" : $"D{pin}";
+                string name = board.Equals("ESP32", StringComparison.OrdinalIgnoreCase) ? $"GPIO{pin}" : $"D{pin}";
                 vl.ListItems.Add(new GH_ValueListItem(name, pin.ToString()));
             }
 
