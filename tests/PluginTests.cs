@@ -30,7 +30,7 @@ namespace Penguino.Tests
 
             var components = types.Where(t => t.IsSubclassOf(typeof(GH_Component)) && !t.IsAbstract)
                                   .Select(t => (GH_Component)Activator.CreateInstance(t)).ToList();
-            Assert.Equal(13, components.Count);
+            Assert.Equal(14, components.Count);
             Assert.All(components, c => Assert.NotNull(c.Icon_24x24));
         }
     }
