@@ -135,8 +135,9 @@ namespace Canvas
         {
             foreach (var obj in Doc.Objects.Where(o => !Ids.ContainsValue(o)).ToList())
             {
-                var id = obj.NickName.Replace(" ", "").ToLowerInvariant();
-                for (int n = 2; Ids.ContainsKey(id); n++) id = obj.NickName.Replace(" ", "").ToLowerInvariant() + n;
+                var name = obj.NickName.Replace(" ", "").ToLowerInvariant();
+                var id = name;
+                for (int n = 2; Ids.ContainsKey(id); n++) id = name + n;
                 Ids[id] = obj;
             }
         }
