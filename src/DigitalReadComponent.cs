@@ -20,6 +20,7 @@ namespace Penguino
         private bool _lastTrig = false;
         private bool _waitingForReply = false;
         private int _pendingPin = -1;
+        private string _staleLine = null;
         private bool _value = false;
         private string _rx = "";
         private string _tx = "";
@@ -157,6 +158,8 @@ namespace Penguino
                     try
                     {
                         var cmd = $"DREAD,{pin}";
+                        // Taken before sending, so a reply that arrives at once is not taken for the older line.
+                        link.TryGetDigitalLine(pin, out _staleLine);
                         link.SendLine(cmd);
                         _tx = string.IsNullOrEmpty(_tx) ? cmd : (_tx + " | " + cmd);
 
@@ -173,10 +176,11 @@ namespace Penguino
                 _lastTrig = trig;
 
                 // The reply is taken from the link's cache; if it has not arrived yet, the wait
-                // continues into later solves.
+                // continues into later solves. The line cached when DREAD was sent is an earlier
+                // reading, even with the same text, so only another line counts as the reply.
                 if (_waitingForReply && _pendingPin == pin)
                 {
-                    if (link.TryGetDigitalLine(pin, out var line) &&
+                    if (link.TryGetDigitalLine(pin, out var line) && !ReferenceEquals(line, _staleLine) &&
                         TryParseDigital(line, pin, out var b))
                     {
                         _value = b;

@@ -73,6 +73,16 @@ namespace Penguino.Tests
                 // Neither IN nor INPULLUP becomes INPULLUP.
                 Bench.Set(read, ("Mode", "OUT"));
                 Assert.Equal("MODE,2,INPULLUP", link.Sent[2]);
+
+                // The next edge waits for a new reply: the line cached before it is an older reading.
+                trig.Value = false;
+                trig.ExpireSolution(true);
+                trig.Value = true;
+                trig.ExpireSolution(true);
+                link.Deliver(2, 0);
+                read.ExpireSolution(true);
+                Assert.Equal(false, Bench.Output(read, "Value"));
+                Assert.Equal("D,2,0", Bench.Output(read, "Rx"));
             }
         }
 
