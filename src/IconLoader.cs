@@ -19,8 +19,9 @@ namespace Penguino
             // A missing icon returns null instead of throwing.
             if (resName == null) return null;
 
-            using (Stream s = asm.GetManifestResourceStream(resName))
-                return s != null ? new Bitmap(s) : null;
+            // The stream stays open, because a Bitmap reads from its stream for its whole life.
+            Stream s = asm.GetManifestResourceStream(resName);
+            return s != null ? new Bitmap(s) : null;
         }
     }
 }
