@@ -45,7 +45,7 @@ namespace Penguino
         {
             base.AppendAdditionalMenuItems(menu);
             GH_DocumentObject.Menu_AppendSeparator(menu);
-            GH_DocumentObject.Menu_AppendItem(menu, "Refresh Pins", (s, e) => RefreshConnectedValueList());
+            GH_DocumentObject.Menu_AppendItem(menu, "Refresh Pins", (s, e) => RefreshConnectedValueList(true));
         }
 
         public override void AddedToDocument(GH_Document document)
@@ -110,7 +110,7 @@ namespace Penguino
 
                 var doc = OnPingDocument();
                 if (doc != null)
-                    doc.ScheduleSolution(1, d => RefreshConnectedValueList());
+                    doc.ScheduleSolution(1, d => RefreshConnectedValueList(false));
             }
 
             // The pin passes through unchanged; it is not checked against the board's PWM list.
@@ -125,7 +125,11 @@ namespace Penguino
             return Params.Input[1].Sources[0] as GH_ValueList;
         }
 
-        private void RefreshConnectedValueList()
+        /// <summary>
+        /// Recompute starts a new solution; a scheduled solution's callback passes false, as that
+        /// solution follows it.
+        /// </summary>
+        private void RefreshConnectedValueList(bool recompute)
         {
             var vl = GetConnectedValueList();
             if (vl == null) return;
@@ -153,8 +157,8 @@ namespace Penguino
                 if (pins[i] == 9) { defaultIndex = i; break; }
 
             vl.SelectItem(defaultIndex);
-            vl.ExpireSolution(true);
-            ExpireSolution(true);
+            vl.ExpireSolution(recompute);
+            ExpireSolution(recompute);
         }
 
         /// <summary>
