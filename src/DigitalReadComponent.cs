@@ -158,7 +158,8 @@ namespace Penguino
                     try
                     {
                         var cmd = $"DREAD,{pin}";
-                        // Taken before sending, so a reply that arrives at once is not taken for the older line.
+                        // Taken before sending, so a reply that arrives at once is not taken for the
+                        // older line.
                         link.TryGetDigitalLine(pin, out _staleLine);
                         link.SendLine(cmd);
                         _tx = string.IsNullOrEmpty(_tx) ? cmd : (_tx + " | " + cmd);
