@@ -15,7 +15,7 @@ namespace Penguino
         {
             var asm = Assembly.GetExecutingAssembly();
             var resName = asm.GetManifestResourceNames()
-                             .FirstOrDefault(n => n.EndsWith("." + "Icons" + "." + fileName, StringComparison.OrdinalIgnoreCase));
+                             .FirstOrDefault(n => n.EndsWith(".Icons." + fileName, StringComparison.OrdinalIgnoreCase));
             // A missing icon returns null instead of throwing.
             if (resName == null) return null;
 
